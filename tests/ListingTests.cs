@@ -45,7 +45,8 @@ public class ListingTests : IClassFixture<ListingTests.Site>
     static (List<string> Output, string[] Received) Run(Site site, string dll, params string[] args)
     {
         var home = Directory.CreateTempSubdirectory().FullName;
-        File.Delete(Path.Combine(AppContext.BaseDirectory, "Quality.txt"));
+        var quality = Path.Combine(AppContext.BaseDirectory, "Quality.txt");
+        File.Delete(quality);
         int before = site.Received().Length;
         var output = new List<string>();
         using var process = Start(dll, home, args);
@@ -57,7 +58,7 @@ public class ListingTests : IClassFixture<ListingTests.Site>
                 Task.Delay(12_000).ContinueWith(_ => { lock (output) { output.Add("(Quality.txt)"); File.WriteAllText(output[0] + "Quality.txt", ""); } });
         }
         process.WaitForExit();
-        File.Delete(Path.Combine(AppContext.BaseDirectory, "Quality.txt"));
+        File.Delete(quality);
         Directory.Delete(home, true);
         return (output, site.Received()[before..]);
     }

@@ -9,8 +9,8 @@ class Program
 {
     static void Main(string[] args)
     {
-        string s = AppDomain.CurrentDomain.BaseDirectory;
-        Console.WriteLine(s);
+        string baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
+        Console.WriteLine(baseDirectory);
         if (args.Length < 6)
         {
             Console.WriteLine("Please provide a category as an argument.");
@@ -67,7 +67,7 @@ class Program
                 Console.WriteLine("RETURN_QualityEnd:");
                 Thread.Sleep(10000);
                 // 计算Quality.txt文件的路径
-                string qualityFilePath = s + "Quality.txt";
+                string qualityFilePath = baseDirectory + "Quality.txt";
 
                 // 等待文件被创建
                 while (!File.Exists(qualityFilePath))

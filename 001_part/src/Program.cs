@@ -40,11 +40,10 @@ class Program
                 Thread.Sleep(2000);
                 driver.FindElement(By.CssSelector("[aria-label=Search]")).Click();
                 Thread.Sleep(2000);                
-                var inputElements = driver.FindElement(By.CssSelector("input[class*='textbox__control']"));
-                bool ret = inputElements.Displayed;
-                if (ret)
+                var searchBox = driver.FindElement(By.CssSelector("input[class*='textbox__control']"));
+                if (searchBox.Displayed)
                 {
-                    inputElements.SendKeys(secondCategory);
+                    searchBox.SendKeys(secondCategory);
                     Thread.Sleep(2000);
                     var elements = driver.FindElements(By.CssSelector("input[type='radio'][name='categoryId']"));
                     Thread.Sleep(2000);

@@ -78,9 +78,9 @@ class Program
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
-                        string[] arrays = line.Split(',');
+                        string[] paths = line.Split(',');
 
-                        foreach (string path in arrays)
+                        foreach (string path in paths)
                         {
                             string cleanedFilePath = path.Trim();
                             Console.WriteLine("Processing file: " + cleanedFilePath);

@@ -87,8 +87,8 @@ class Program
 
                             // 使用 Selenium 进行文件上传
                             var input = driver.FindElement(By.CssSelector("input[type='file']"));
-                            ((IJavaScriptExecutor)driver).ExecuteScript("arguments[0].style.display = 'block';", input); // 使输入框可见
-                            ((IJavaScriptExecutor)driver).ExecuteScript("arguments[0].value = '';", input);
+                            driver.ExecuteScript("arguments[0].style.display = 'block';", input); // 使输入框可见
+                            driver.ExecuteScript("arguments[0].value = '';", input);
                             input.SendKeys(cleanedFilePath);
                             Thread.Sleep(5000);
                         }

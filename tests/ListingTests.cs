@@ -55,7 +55,7 @@ public class ListingTests : IClassFixture<ListingTests.Site>
         {
             lock (output) output.Add(line);
             if (line == "RETURN_QualityEnd:")
-                Task.Delay(12_000).ContinueWith(_ => { lock (output) { output.Add("(Quality.txt)"); File.WriteAllText(output[0] + "Quality.txt", ""); } });
+                Task.Delay(12_000).ContinueWith(_ => { lock (output) { output.Add("(Quality.txt)"); File.WriteAllText(quality, ""); } });
         }
         process.WaitForExit();
         File.Delete(quality);
